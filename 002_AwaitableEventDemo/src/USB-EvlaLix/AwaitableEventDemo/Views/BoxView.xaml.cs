@@ -22,6 +22,7 @@ namespace AwaitableEventDemo.Views
             timer.Tick += (s, e) => TimerTick();
             this.DataContextChanged += (sender, arg) =>
             {
+                if (!(arg.NewValue is BoxViewModelBase)) return; // a removed item's container gets {DisconnectedItem}
                 DataContext.StartResponse += (s, e) =>
                     Dispatcher.BeginInvoke((PrimeDelegate)(() => timer.Start()));
                 DataContext.EndResponse += (s, e) =>
