@@ -33,7 +33,7 @@ namespace Utilities
 		public IEnumerator<S> GetEnumerator()
 		{
 			this.enumerator.Reset();
-			return this.enumerator;
+			return this.enumerator.Clone();
 		}
 
 		IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();

@@ -55,6 +55,11 @@ namespace Utilities
 
 		public void Clear() => this.list.Clear();
 
+		/// <summary>
+		/// An enumerator of its own over the same list, so that passes at once don't share a position.
+		/// </summary>
+		internal SelfCleanableEnumerator<S, W> Clone() => (SelfCleanableEnumerator<S, W>)this.MemberwiseClone();
+
 		public S Current { get; private set; }
 
 		public void Dispose()

@@ -227,6 +227,17 @@ namespace Utilities.Test
 		}
 
 		[TestMethod]
+		public void Enumeration_Nested_EnumeratesEveryPair()
+		{
+			var toTest = this.standardTarget;
+			toTest.Add(new[] { "x1", "c2", "e3" }.Select(el => new StrongTypeHelper(el)));
+
+			var pairs = toTest.SelectMany(outer => toTest.Select(inner => outer.Id + inner.Id)).ToArray();
+			Assert.AreEqual(9, pairs.Length);
+			Assert.AreEqual(9, pairs.Distinct().Count());
+		}
+
+		[TestMethod]
 		public void Enumeration_Skeeps_Elements_Where_ToStrong_ReturnsNull()
 		{
 			var toSkeep = "e3";
