@@ -23,6 +23,7 @@ namespace AwaitableEventDemo.Views
             this.DataContextChanged += (sender, arg) =>
             {
                 if (!(arg.NewValue is BoxViewModelBase)) return; // a removed item's container gets {DisconnectedItem}
+                box = DataContext; // a removed box's running response still ends on its own timer
                 DataContext.StartResponse += (s, e) =>
                     Dispatcher.BeginInvoke((PrimeDelegate)(() => timer.Start()));
                 DataContext.EndResponse += (s, e) =>
@@ -44,9 +45,11 @@ namespace AwaitableEventDemo.Views
 
         private readonly DispatcherTimer timer;
 
+        private BoxViewModelBase box;
+
         private void TimerTick()
         {
-            DataContext.ResponsePropgress++;
+            box.ResponsePropgress++;
         }
     }
 }
