@@ -41,14 +41,12 @@ namespace Utilities
 
 		public void RemoveFirst(S element)
 		{
-			W func = this.list.FirstOrDefault(weak => this.matchFunc(element, weak));
-			this.list.Remove(func);
+			this.list.Remove(this.list.FirstOrDefault(weak => this.matchFunc(element, weak)));
 		}
 
 		public void RemoveLast(S element)
 		{
-			W func = this.list.LastOrDefault(weak => this.matchFunc(element, weak));
-			this.list.Remove(func);
+			this.list.Remove(this.list.LastOrDefault(weak => this.matchFunc(element, weak)));
 		}
 
 		internal void RemoveAll(S element) => this.list.RemoveAll(weak => this.matchFunc(element, weak));

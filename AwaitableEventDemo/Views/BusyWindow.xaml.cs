@@ -18,7 +18,7 @@ namespace AwaitableEventDemo.Views
         private void ControlLoaded(object sender,RoutedEventArgs e)
         {
             var popUpGrid = sender as Grid;
-            var storyboard = new DoubleAnimation(360, 0, new Duration(System.TimeSpan.FromSeconds(5)));
+            var animation = new DoubleAnimation(360, 0, new Duration(System.TimeSpan.FromSeconds(5)));
             var rotate = new RotateTransform()
             {
                 CenterX = popUpGrid.Width / 2d,
@@ -26,8 +26,8 @@ namespace AwaitableEventDemo.Views
             };
 
             Grid.LayoutTransform = rotate;
-            storyboard.RepeatBehavior = RepeatBehavior.Forever;
-            rotate.BeginAnimation(RotateTransform.AngleProperty, storyboard);
+            animation.RepeatBehavior = RepeatBehavior.Forever;
+            rotate.BeginAnimation(RotateTransform.AngleProperty, animation);
         }
     }
 }
