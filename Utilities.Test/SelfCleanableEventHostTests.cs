@@ -257,7 +257,7 @@ namespace Utilities.Test
             var evnt = new SelfCleanableEventHost<int>();
 
             //Wait for explicitly issued signal
-            var evnt2 = new AutoResetEvent(false);
+            var evnt2 = new ManualResetEvent(false);
 
             Func<object, int, Task> subscriber1 = async (s,e) => await Task.Run(() => evnt2.WaitOne());
             Func<object, int, Task> subscriber2 = async (s, e) => await Task.Run(() => evnt2.WaitOne());
@@ -274,6 +274,7 @@ namespace Utilities.Test
 
             //Stop waiting
             evnt2.Set();
+            Assert.IsTrue(raised.Wait(500));
         }
         
         [TestMethod]
@@ -1468,6 +1469,7 @@ namespace Utilities.Test
                     subscriber.Invoke(s,a);
                     evnt.Event -= subscriber;
                 });
+                evnt.Event += unSubscriber;
 
 
                 AsyncContext.Run(() =>
@@ -1538,6 +1540,7 @@ namespace Utilities.Test
                     }
 
                 });
+                evnt.Event -= unSubscriber;
 
                 
 
